@@ -75,7 +75,7 @@ namespace GT1050
         /// </summary>
         private Protocol._Settings Set = new Protocol._Settings();//仪器设置
         private Protocol._Alarm Alarm = new Protocol._Alarm();//报警设置
-        private Protocol._LinkState UsbConnect = Protocol._LinkState.Off;
+        private Protocol._LinkState UsbConnect = Protocol._LinkState.disconnect;
         //仪器通信间隔时间控制
         System.Timers.Timer TimerSend = new System.Timers.Timer();
         System.Timers.Timer TimerReset = new System.Timers.Timer();
@@ -122,7 +122,7 @@ namespace GT1050
             // The device is told the link is off before the process ends. Environment.Exit also
             // stops the timer and serial threads.
             Mode = _Mode.Usb;
-            UsbConnect = Protocol._LinkState.Off;
+            UsbConnect = Protocol._LinkState.disconnect;
             SendCom(Mode);
             this.Close();
             
@@ -185,7 +185,7 @@ namespace GT1050
 
                 State.Content = Sp.PortName + " " + FindResource("string13");
                 Button_Connect();
-                UsbConnect = Protocol._LinkState.On;
+                UsbConnect = Protocol._LinkState.connect;
                 Mode = _Mode.Usb;
                 // The link-on command is sent 10 times. With the 200 ms inside SendCom plus 10 ms
                 // here, this holds the UI thread for about 2.1 s.
@@ -607,14 +607,14 @@ namespace GT1050
                 {
                     #region Real
                     case _Mode.Real://伺服器主站模式
-                        SendData.AddRange(Protocol.ReadPoint(Protocol._FromWhere.Real));
+                        SendData.AddRange(Protocol.ReadPoint(Protocol._FromWhere.real));
                         break;
 
                     #endregion
 
                     #region Download
                     case _Mode.Download://伺服器读取数据指令
-                        SendData.AddRange(Protocol.ReadPoint(Protocol._FromWhere.Device));
+                        SendData.AddRange(Protocol.ReadPoint(Protocol._FromWhere.memory));
                         break;
 
                     #endregion
@@ -711,7 +711,7 @@ namespace GT1050
             SetCom.Com.Text = Sp.PortName;
             SetCom.ShowDialog();
             Mode = _Mode.Usb;
-            UsbConnect = Protocol._LinkState.On;
+            UsbConnect = Protocol._LinkState.connect;
             SendCom(Mode);
             Button_Connect();
         }
@@ -722,7 +722,7 @@ namespace GT1050
         private void MenuClose_Click(object sender, RoutedEventArgs e)
         {
             Mode = _Mode.Usb;
-            UsbConnect = Protocol._LinkState.Off;
+            UsbConnect = Protocol._LinkState.disconnect;
             SendCom(Mode);
             Button_Disconnect();
             TimerSend.Stop();
@@ -1362,7 +1362,7 @@ namespace GT1050
         private void Quit_Click(object sender, RoutedEventArgs e)
         {
             Mode = _Mode.Usb;
-            UsbConnect = Protocol._LinkState.Off;
+            UsbConnect = Protocol._LinkState.disconnect;
             SendCom(Mode);
             // The device is sent link off before the timer is disposed and the process exits.
             TimerSend.Close();
