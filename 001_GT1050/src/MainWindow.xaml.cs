@@ -105,6 +105,8 @@ namespace GT1050
             Dgv.Columns[5].Header = FindResource("datagrid11") as String;
             Dgv.Columns[6].Header = FindResource("datagrid8") as String;
             Dgv.Columns[7].Header = FindResource("datagrid9") as String;
+            State.Content = FindResource("string12") as String;
+            Button_Disconnect();
 
             
             this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
