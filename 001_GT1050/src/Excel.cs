@@ -25,8 +25,6 @@ namespace GT1050
             {
                 ISheet sheet = new HSSFWorkbook(fs).GetSheetAt(0);
                 IRow header = sheet.GetRow(0);
-                if (header == null)
-                    return dt;
                 for (int j = 0; j < header.LastCellNum; j++)
                     dt.Columns.Add(CellText(header, j));
                 for (int i = 0; i <= sheet.LastRowNum; i++)
