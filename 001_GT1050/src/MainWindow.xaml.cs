@@ -1176,6 +1176,7 @@ namespace GT1050
                 DisplayPanel.Visibility = System.Windows.Visibility.Hidden;
                 DChart0.SetValue(Grid.RowProperty, 0 );
                 DChart1.SetValue(Grid.RowProperty, 1);
+                DChart1.Visibility = Visibility.Visible;
 
                 Excel excel = new Excel("", "");
 
