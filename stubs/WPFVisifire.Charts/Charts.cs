@@ -41,7 +41,7 @@ namespace Visifire.Charts
 
     public class Chart : Control
     {
-        private static readonly Pen LinePen = CreatePen();
+        private static readonly Pen LinePen = new Pen(Brushes.Black, 1);
 
         public ObservableCollection<DataSeries> Series
         {
@@ -51,13 +51,6 @@ namespace Visifire.Charts
         public Chart()
         {
             Series.CollectionChanged += Series_CollectionChanged;
-        }
-
-        private static Pen CreatePen()
-        {
-            Pen pen = new Pen(Brushes.Black, 1);
-            pen.Freeze();
-            return pen;
         }
 
         private void Series_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
