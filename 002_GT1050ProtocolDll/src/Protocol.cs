@@ -305,27 +305,28 @@ namespace GT1050_ProtocolDll
 
 
                 //高
-            UInt32 value = (UInt32)(alarm.alarmH * 10);//去1位小数
+            UInt32 value = (UInt32)Math.Round(alarm.alarmH * 10, MidpointRounding.AwayFromZero);//去1位小数
             byte dot = 0;
             if (value % 10 == 0)
                 dot = 0x00;
             else
                 dot = 0x01;//0.1的精度
             // Whole limits go out with dot 0; others with dot 1. 25.0 sends 25 with dot 0, 25.5
-            // sends 255 with dot 1; only one decimal place survives.
-            value = (UInt32)(alarm.alarmH * Math.Pow(10, dot));
+            // sends 255 with dot 1; only one decimal place survives, rounded as the window shows
+            // it.
+            value = (UInt32)Math.Round(alarm.alarmH * Math.Pow(10, dot), MidpointRounding.AwayFromZero);
             // Only the low 24 bits of the value are sent; larger values lose their high bits.
             send.Add((byte)(value >> 16));
             send.Add((byte)((value >> 8) & 0xFF));
             send.Add((byte)(value & 0xFF));
             send.Add(dot);
             //低
-            value = (UInt32)(alarm.alarmL * 10);
+            value = (UInt32)Math.Round(alarm.alarmL * 10, MidpointRounding.AwayFromZero);
             if (value % 10 == 0)
                 dot = 0x00;
             else
                 dot = 0x01;
-            value = (UInt32)(alarm.alarmL * Math.Pow(10, dot));
+            value = (UInt32)Math.Round(alarm.alarmL * Math.Pow(10, dot), MidpointRounding.AwayFromZero);
             send.Add((byte)(value >> 16));
             send.Add((byte)((value >> 8) & 0xFF));
             send.Add((byte)(value & 0xFF));
