@@ -46,8 +46,8 @@ namespace GT1050
         //通信串口
         SerialPort Sp = new SerialPort();
         /// <summary>
-        /// Filled by the serial thread and parsed and cleared by the UI thread; whatever clears it
-        /// decides where the next reply starts.
+        /// Filled, parsed and cleared on the UI thread only, from the bytes the serial thread reads;
+        /// whatever clears it decides where the next reply starts.
         /// </summary>
         List<byte> RecieveSp = new List<byte>();
         //数据设备链表
@@ -225,62 +225,67 @@ namespace GT1050
             {
                 byte[] ReDatas = new byte[Sp.BytesToRead];
                 Sp.Read(ReDatas, 0, ReDatas.Length);
-                RecieveSp.AddRange(ReDatas);
-                // In Download mode every chunk queues a progress update, so the bar advances as
-                // bytes arrive rather than once at the end.
-                if (Mode == _Mode.Download)
+                // The buffer is only touched on the UI thread. BeginInvoke keeps the chunks in order
+                // and never blocks this thread, which Sp.Close waits for.
+                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    // The first 16 bytes of a download are a header carrying the record count.
-                    // Until 16 bytes have arrived, total_records keeps whatever value it held
-                    // before.
-                    if (RecieveSp.Count >= 16) Set.total_records = Protocol.AnalyseTotalRecords(RecieveSp.GetRange(0, 16).ToArray());
-                    // A count of zero takes the Restore path, which re-enables the window and
-                    // tells the user; no progress bar runs.
-                    if (Set.total_records == 0)
+                    RecieveSp.AddRange(ReDatas);
+                    // In Download mode every chunk queues a progress update, so the bar advances as
+                    // bytes arrive rather than once at the end.
+                    if (Mode == _Mode.Download)
                     {
+                        // The first 16 bytes of a download are a header carrying the record count.
+                        // Until 16 bytes have arrived, total_records keeps whatever value it held
+                        // before.
+                        if (RecieveSp.Count >= 16) Set.total_records = Protocol.AnalyseTotalRecords(RecieveSp.GetRange(0, 16).ToArray());
+                        // A count of zero takes the Restore path, which re-enables the window and
+                        // tells the user; no progress bar runs.
+                        if (Set.total_records == 0)
+                        {
                        
-                        // The lambda only sets the window name again. Its job is to give a
-                        // DispatcherOperation whose Completed handler then runs on the UI thread,
-                        // where the controls may be touched.
-                        var task5 = Application.Current.Dispatcher.BeginInvoke(
-                            (Action)(() =>
-                            {
-                                Application.Current.MainWindow.Name = "Main";
-                            }));
-                        task5.Completed += new EventHandler(Restore_Completed);
+                            // The lambda only sets the window name again. Its job is to give a
+                            // DispatcherOperation whose Completed handler then runs on the UI thread,
+                            // where the controls may be touched.
+                            var task5 = Application.Current.Dispatcher.BeginInvoke(
+                                (Action)(() =>
+                                {
+                                    Application.Current.MainWindow.Name = "Main";
+                                }));
+                            task5.Completed += new EventHandler(Restore_Completed);
                         
+                        }
+                        else
+                        {
+                        
+                            var task7 = Application.Current.Dispatcher.BeginInvoke(
+                                (Action)(() =>
+                                {
+                                    Application.Current.MainWindow.Name = "Main";
+                                }));
+                            task7.Completed += new EventHandler(ProgressTask_Completed);
+                        }
                     }
                     else
                     {
-                        
-                        var task7 = Application.Current.Dispatcher.BeginInvoke(
-                            (Action)(() =>
-                            {
-                                Application.Current.MainWindow.Name = "Main";
-                            }));
-                        task7.Completed += new EventHandler(ProgressTask_Completed);
-                    }
-                }
-                else
-                {
 
                     
-                    // Outside Download, only a reply of exactly 16 bytes starting with 0x43 is
-                    // handled. Anything else, including the first half of a frame split across two
-                    // events, is thrown away, so the wait above has to cover a whole frame.
-                    if (RecieveSp.Count == 16 && RecieveSp[0] == 0x43)
-                    {
-                        var task8 = Application.Current.Dispatcher.BeginInvoke(
-                            (Action)(() =>
-                            {
-                                Application.Current.MainWindow.Name = "Main";
-                            }));
-                        task8.Completed += new EventHandler(TaskUpdateUI_Completed);
-                    }
-                    else RecieveSp.Clear();
+                        // Outside Download, only a reply of exactly 16 bytes starting with 0x43 is
+                        // handled. Anything else, including the first half of a frame split across two
+                        // events, is thrown away, so the wait above has to cover a whole frame.
+                        if (RecieveSp.Count == 16 && RecieveSp[0] == 0x43)
+                        {
+                            var task8 = Application.Current.Dispatcher.BeginInvoke(
+                                (Action)(() =>
+                                {
+                                    Application.Current.MainWindow.Name = "Main";
+                                }));
+                            task8.Completed += new EventHandler(TaskUpdateUI_Completed);
+                        }
+                        else RecieveSp.Clear();
 
                     
-                }
+                    }
+                }));
             }
             catch (Exception ex)
             {
@@ -560,11 +565,11 @@ namespace GT1050
                     Mode = _Mode.Init;
                     try
                     {
-                        // On a short reply ReDatas is still the zero-filled 16-byte array from the
-                        // top of this method, and that is what AnalyseAlarm receives.
+                        // A short reply leaves the limits and the switch as they were, rather than
+                        // parsing the zero-filled array from the top of this method.
                         ReDatas = RecieveSp.GetRange(0, 16).ToArray();
                     }
-                    catch (Exception ) { }
+                    catch (Exception ) { RecieveSp.Clear(); break; }
                     Alarm = Protocol.AnalyseAlarm(ReDatas);
                     AlarmHi.Text = Alarm.alarmH.ToString();
                     AlarmLo.Text = Alarm.alarmL.ToString();
@@ -670,8 +675,9 @@ namespace GT1050
                 if (Sp.IsOpen)
                 {
                     // The buffer is emptied before writing so the reply is parsed from index 0 and
-                    // no stale bytes are mixed into it.
-                    RecieveSp.Clear();
+                    // no stale bytes are mixed into it. Polling sends from a timer thread, so the
+                    // buffer and the controls below are reached through the UI thread's dispatcher.
+                    Application.Current.Dispatcher.Invoke((Action)(() => RecieveSp.Clear()));
                     Thread.Sleep(100);
                     Sp.Write(SendData.ToArray(), 0, SendData.Count);
                     Thread.Sleep(100);
@@ -679,19 +685,25 @@ namespace GT1050
                 else
                 {
                     Mode = _Mode.Init;
-                    State.Content = Sp.PortName + " " + FindResource("string14");
-                    Button_Disconnect();
-                    this.IsEnabled = true;
+                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    {
+                        State.Content = Sp.PortName + " " + FindResource("string14");
+                        Button_Disconnect();
+                        this.IsEnabled = true;
+                    }));
                 }
             }
             catch (Exception )//沒發送成功
             {
                 TimerSend.Stop();
                 Mode = _Mode.Init;
-                State.Content = Sp.PortName + " " + FindResource("string14");
-                Button_Disconnect();
-                MessageBox.Show(FindResource("text2") as String);
-                this.IsEnabled = true;
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    State.Content = Sp.PortName + " " + FindResource("string14");
+                    Button_Disconnect();
+                    MessageBox.Show(FindResource("text2") as String);
+                    this.IsEnabled = true;
+                }));
             }
         }
         #endregion
@@ -715,7 +727,8 @@ namespace GT1050
             Mode = _Mode.Usb;
             UsbConnect = Protocol._LinkState.connect;
             SendCom(Mode);
-            Button_Connect();
+            if (Sp.IsOpen)
+                Button_Connect();
         }
 
         #endregion
@@ -1045,8 +1058,10 @@ namespace GT1050
                     DChart1.Visibility = Visibility.Visible;
                 }
                 // Seconds to milliseconds: "5" gives 5000. The field takes at most 3 digits, so
-                // the longest interval is 999 s. CloseSet turns an empty or "0" entry back into 1,
-                // because int.Parse throws on empty text and Timer.Interval must be above zero.
+                // the longest interval is 999 s. An entry that is empty or not above zero goes back
+                // to 1, as in CloseSet, because int.Parse throws on empty text and Timer.Interval
+                // must be above zero; the panel may be left open, so CloseSet need not have run.
+                if (!int.TryParse(MeasureInterval.Text, out int seconds) || seconds < 1) MeasureInterval.Text = "1";
                 TimerSend.Interval = 1000 * int.Parse(MeasureInterval.Text);
 
                 TimerSend.Start();
@@ -1120,10 +1135,10 @@ namespace GT1050
             // moves it back when done.
             Percent.SetValue(Grid.ColumnProperty, 2);
             Mode = _Mode.Download;
-            SendCom(Mode);
-            // Disabled after the send so the user cannot start another request before the reply;
-            // TimerReset or the final progress update enables it again.
+            // Disabled before the send so the user cannot start another request before the reply;
+            // a failed send, TimerReset or the final progress update enables it again.
             this.IsEnabled = false;
+            SendCom(Mode);
             TimerReset.Interval = 1000;
             TimerReset.Start();
         }
