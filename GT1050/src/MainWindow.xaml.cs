@@ -677,7 +677,7 @@ namespace GT1050
                     // The buffer is emptied before writing so the reply is parsed from index 0 and
                     // no stale bytes are mixed into it. Polling sends from a timer thread, so the
                     // buffer and the controls below are reached through the UI thread's dispatcher.
-                    Application.Current.Dispatcher.Invoke((Action)(() => RecieveSp.Clear()));
+                    Application.Current.Dispatcher.Invoke(() => RecieveSp.Clear());
                     Thread.Sleep(100);
                     Sp.Write(SendData.ToArray(), 0, SendData.Count);
                     Thread.Sleep(100);
@@ -685,25 +685,25 @@ namespace GT1050
                 else
                 {
                     Mode = _Mode.Init;
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         State.Content = Sp.PortName + " " + FindResource("string14");
                         Button_Disconnect();
                         this.IsEnabled = true;
-                    }));
+                    });
                 }
             }
             catch (Exception )//沒發送成功
             {
                 TimerSend.Stop();
                 Mode = _Mode.Init;
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     State.Content = Sp.PortName + " " + FindResource("string14");
                     Button_Disconnect();
                     MessageBox.Show(FindResource("text2") as String);
                     this.IsEnabled = true;
-                }));
+                });
             }
         }
         #endregion

@@ -247,7 +247,7 @@ namespace GT1050_ProtocolDll
             UInt32 t = receive[0];
             t = t << 16;
             UInt32 r = receive[1];
-            r = (UInt32)(r << 8);
+            r = r << 8;
             t = t + r + receive[2];
             // The decimal shift is a single bit here, so a record has at most one decimal place.
             double dot = (receive[3] & 0x80) >> 7;
@@ -353,13 +353,13 @@ namespace GT1050_ProtocolDll
                         UInt32 t = receive[3];
                         t = t << 16;
                         UInt32 r = receive[4];
-                        r = (UInt32)(r << 8);
+                        r = r << 8;
                         t = t + r + receive[5];
                         alarm.alarmH=t/Math.Pow(10,receive[6]);
                         t = receive[7];
                         t = t << 16;
                         r = receive[8];
-                        r = (UInt32)(r << 8);
+                        r = r << 8;
                         t = t + r + receive[9];
                         alarm.alarmL = t / Math.Pow(10, receive[10]);
                         alarm.enable_alarm = receive[11];
