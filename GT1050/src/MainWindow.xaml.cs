@@ -246,23 +246,23 @@ namespace GT1050
                             // The lambda only sets the window name again. Its job is to give a
                             // DispatcherOperation whose Completed handler then runs on the UI thread,
                             // where the controls may be touched.
-                            var task5 = Application.Current.Dispatcher.BeginInvoke(
+                            var task = Application.Current.Dispatcher.BeginInvoke(
                                 (Action)(() =>
                                 {
                                     Application.Current.MainWindow.Name = "Main";
                                 }));
-                            task5.Completed += new EventHandler(Restore_Completed);
+                            task.Completed += new EventHandler(Restore_Completed);
                         
                         }
                         else
                         {
                         
-                            var task7 = Application.Current.Dispatcher.BeginInvoke(
+                            var task = Application.Current.Dispatcher.BeginInvoke(
                                 (Action)(() =>
                                 {
                                     Application.Current.MainWindow.Name = "Main";
                                 }));
-                            task7.Completed += new EventHandler(ProgressTask_Completed);
+                            task.Completed += new EventHandler(ProgressTask_Completed);
                         }
                     }
                     else
@@ -274,12 +274,12 @@ namespace GT1050
                         // events, is thrown away, so the wait above has to cover a whole frame.
                         if (RecieveSp.Count == 16 && RecieveSp[0] == 0x43)
                         {
-                            var task8 = Application.Current.Dispatcher.BeginInvoke(
+                            var task = Application.Current.Dispatcher.BeginInvoke(
                                 (Action)(() =>
                                 {
                                     Application.Current.MainWindow.Name = "Main";
                                 }));
-                            task8.Completed += new EventHandler(TaskUpdateUI_Completed);
+                            task.Completed += new EventHandler(TaskUpdateUI_Completed);
                         }
                         else RecieveSp.Clear();
 
@@ -321,12 +321,12 @@ namespace GT1050
                     // The window was disabled in Download_Click and stays disabled until the whole
                     // block is in.
                     this.IsEnabled = true;
-                    var task6 = Application.Current.Dispatcher.BeginInvoke(
+                    var task = Application.Current.Dispatcher.BeginInvoke(
                         (Action)(() =>
                         {
                             Application.Current.MainWindow.Name = "Main";
                         }));
-                    task6.Completed += new EventHandler(TaskUpdateUI_Completed);
+                    task.Completed += new EventHandler(TaskUpdateUI_Completed);
                 }
             }
             catch (Exception ex)
@@ -496,12 +496,12 @@ namespace GT1050
                         // Chains the alarm read. ReadAlarm_Completed only runs after this handler
                         // returns, so the settings reply is fully consumed before the next request
                         // clears the buffer.
-                        var task5 = Application.Current.Dispatcher.BeginInvoke(
+                        var task = Application.Current.Dispatcher.BeginInvoke(
                             (Action)(() =>
                             {
                                 Application.Current.MainWindow.Name = "Main";
                             }));
-                        task5.Completed += new EventHandler(ReadAlarm_Completed);
+                        task.Completed += new EventHandler(ReadAlarm_Completed);
 
                         // 32752 is used as the record capacity. Example: 8188 stored records show
                         // 8188 * 100 / 32752 = 25.0%.
@@ -1100,12 +1100,12 @@ namespace GT1050
             TimerReset.Stop();
             if (RecieveSp.Count == 0)
             {
-                var task4 = Application.Current.Dispatcher.BeginInvoke(
+                var task = Application.Current.Dispatcher.BeginInvoke(
                         (Action)(() =>
                         {
                             Application.Current.MainWindow.Name = "Main";
                         }));
-                task4.Completed += new EventHandler(TaskUpdateUI_Completed);
+                task.Completed += new EventHandler(TaskUpdateUI_Completed);
             }
         }
 
