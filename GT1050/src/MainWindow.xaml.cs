@@ -1196,16 +1196,16 @@ namespace GT1050
                 Excel excel = new Excel("", "");
 
 
-                System.Windows.Forms.OpenFileDialog savefile = new System.Windows.Forms.OpenFileDialog();
+                System.Windows.Forms.OpenFileDialog openfile = new System.Windows.Forms.OpenFileDialog();
 
-                savefile.Filter = "Excel(*.xls)|*.xls";//只保存为xls格式文件
+                openfile.Filter = "Excel(*.xls)|*.xls";//只打开xls格式文件
 
-                savefile.RestoreDirectory = true;
+                openfile.RestoreDirectory = true;
 
-                if (savefile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (openfile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 
                 {
-                    DataTable dt = excel.Import(savefile.FileName);
+                    DataTable dt = excel.Import(openfile.FileName);
                     dt.Rows.RemoveAt(0);
                     Data_Device.Clear();
                     dataSeries0.DataPoints.Clear();
@@ -1247,12 +1247,12 @@ namespace GT1050
                         }
                     }
 
-                    Result.Content = (FindResource("button6") as String) + " " + savefile.FileName;
-                    savefile = null;
+                    Result.Content = (FindResource("button6") as String) + " " + openfile.FileName;
+                    openfile = null;
                 }
                 else
                 {
-                    savefile = null;
+                    openfile = null;
                 }
                 
             }
